@@ -125,7 +125,7 @@ namespace Engine
 		/// <param name="targetFile"> file name of the targe file</param>
 		public void CompressFile(System.Collections.ArrayList fileNames,string targetFile)
 		{
-			ICSharpCode.SharpZipLib.Checksums.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksums.Crc32();
+			ICSharpCode.SharpZipLib.Checksum.Crc32 crc32 = new ICSharpCode.SharpZipLib.Checksum.Crc32();
 			ICSharpCode.SharpZipLib.Zip.ZipOutputStream s = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(System.IO.File.Create(targetFile));
 			s.SetLevel(6);
 			try{
