@@ -109,10 +109,7 @@ namespace VPNmanaged
 				temp = myPolicyManager.GetParameter(
 					Engine.CommonDefinition.ParameterType.IKE, 
 					Engine.CommonDefinition.IKE_REMOTE_ID_TYPE, 0);
-				// The looked-up remote ID type is discarded here and the element is always written
-				// as "None"; the real value is exposed only as advIKERemIDTypeCB when the mode is
-				// IKEv2 main.
-				myXmlWriter.WriteElementString ("IKE_REMOTE_ID_TYPE", "None");
+				myXmlWriter.WriteElementString ("IKE_REMOTE_ID_TYPE", temp);
 
 				//IKE_REMOTE_ID
 				temp = myPolicyManager.GetParameter(
@@ -194,7 +191,7 @@ namespace VPNmanaged
 				temp = myPolicyManager.GetParameter(
 					Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.PRIVATE_KEY_PATH, 0);
-				myXmlWriter.WriteElementString ("PRIVATE_KEY_PATH", temp);
+				myXmlWriter.WriteElementString ("PRIVATE_KEY_DATA", temp);
 				myXmlWriter.WriteElementString ("advUserCertPrivKeyTB", temp);
 			
 				//private key length
@@ -226,7 +223,7 @@ namespace VPNmanaged
 				temp = myPolicyManager.GetParameter(
 					Engine.CommonDefinition.ParameterType.HTTP_PROXY, 
 					Engine.CommonDefinition.PORT, 0);
-				myXmlWriter.WriteElementString ("PORT", temp);
+				myXmlWriter.WriteElementString ("PROXY_PORT", temp);
 
 				/*********************************************
 				 * Advanced Most general settings
@@ -444,32 +441,32 @@ namespace VPNmanaged
 				if(temp == Engine.CommonDefinition.GUI_IKEV2_MAIN)
 				{
 					//IKE_REMOTE_ID_TYPE
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_REMOTE_ID_TYPE, 0);
 					myXmlWriter.WriteElementString ("advIKERemIDTypeCB", temp);
 
 					//IKE_REMOTE_ID
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_REMOTE_ID, 0);
 					myXmlWriter.WriteElementString ("advIKERemIDTB", temp);
 
 					//IKE_EAP_MANUAL_REALM
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_EAP_MANUAL_REALM, 0);
 					myXmlWriter.WriteElementString ("advIKEEAPRealmTB", temp);
 
 					//IKE_EAP_REALM_PREFIX
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_EAP_REALM_PREFIX, 0);
 					myXmlWriter.WriteElementString ("advIKEEAPPrefixTB", temp);
 
 					//IKE_EAP_MANUAL_USERNAME
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_EAP_MANUAL_USERNAME, 0);
 					myXmlWriter.WriteElementString ("advIKEEAPUserNameTB", temp);
 
 					//IKE_SKIP_REMOTE_ID_CHECK
-					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE_MODE, 
+					temp = myPolicyManager.GetParameter(Engine.CommonDefinition.ParameterType.IKE, 
 						Engine.CommonDefinition.IKE_SKIP_REMOTE_ID_CHECK, 0);
 					myXmlWriter.WriteElementString ("advIKESkipRemIDCB", temp);
 				}
@@ -827,8 +824,7 @@ namespace VPNmanaged
 						Engine.CommonDefinition.PRIVATE_KEY_DATA, 0, new string[] {Engine.CommonDefinition.PRIVATE_KEY_DEFAULT_NAME});
 				}
 
-				// The port is applied only together with a non-empty proxy address. It is read
-				// from "PROXY_PORT", although the export writes it as "PORT".
+				// The port is applied only together with a non-empty proxy address.
 				if(getValue(myXmlDocument, "PROXY_ADDRESS") != "")
 				{
 					myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.HTTP_PROXY , Engine.CommonDefinition.PROXY_ADDRESS, 0, getValue(myXmlDocument, "PROXY_ADDRESS"));
@@ -847,6 +843,7 @@ namespace VPNmanaged
 					fbIsAdvancedViewSelected = true;
 					StoreInfoData(myXmlDocument);
 					StoreIPsecSAData(myXmlDocument);
+					StoreUserCertData(myXmlDocument);
 
 					// selectors
 					myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.IPSEC_SEL,
@@ -948,6 +945,7 @@ namespace VPNmanaged
 			try
 			{
 				nodes = xDoc.GetElementsByTagName(TagName);
+				nodes[0].InnerText = value;
 			}
 			catch(Exception e) 
 			{
@@ -1192,41 +1190,40 @@ namespace VPNmanaged
 		}
 
 		/// <summary>
-		/// Each field is applied only when its element reads "1", and that same "1" is what gets
-		/// stored as the value; "advUserCertGB" being absent or anything other than "0" continues
-		/// past the first check.
+		/// Each field is applied only when its element holds a value; "advUserCertGB" being absent
+		/// or anything other than "0" continues past the first check.
 		/// </summary>
 		private void StoreUserCertData(System.Xml.XmlDocument xDoc)
 		{
 			if (getValue(xDoc, "advUserCertGB") == "0")
 				return;
 
-			if (getValue(xDoc, "advUserCertTB") == "1")
+			if (getValue(xDoc, "advUserCertTB") != "")
 			{
 				myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.USER_CERT_DATA, 0, getValue(xDoc, "advUserCertTB"));
 			}
 
-			if (getValue(xDoc, "advUserCertPrivKeyTB") == "1")
+			if (getValue(xDoc, "advUserCertPrivKeyTB") != "")
 			{
 				myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.PRIVATE_KEY_DATA, 0, getValue(xDoc, "advUserCertPrivKeyTB"));
 			}
 
-			if (getValue(xDoc, "advUserCertRFC822TB") == "1")
+			if (getValue(xDoc, "advUserCertRFC822TB") != "")
 			{
 				myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.USER_CERT_RFC822NAME, 0, getValue(xDoc, "advUserCertRFC822TB"));
 			}
 
-			if (getValue(xDoc, "advUserCertDNTB") == "1")
+			if (getValue(xDoc, "advUserCertDNTB") != "")
 			{
 				myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.USER_CERT_SUBJ_DN, 0, getValue(xDoc, "advUserCertDNTB"));
 			}
 
 			// private key length
-			if (getValue(xDoc, "advUserCertKeyLCB") == "1")
+			if (getValue(xDoc, "advUserCertKeyLCB") != "")
 			{
 				myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.USER_CERT, 
 					Engine.CommonDefinition.PRIVATE_KEY_LENGTH, 0, 

@@ -40,7 +40,7 @@ namespace VPNPolicyTool.Policy
 		public override string ToString()
 		{
 			StringBuilder myStr = new StringBuilder();
-			myStr.AppendLine("[GENERAL]");		
+			myStr.AppendLine(Engine.CommonDefinition.GENERAL_HEADER);		
 			myStr.Append("HTTP_PROXY: ");
 			foreach (string name in myGeneralProxyInfoParameters.AllKeys)
 			{
