@@ -75,11 +75,12 @@ namespace VPNPolicyTool.Policy
             else if (sel_type == CommonDefinition.IPSEC_SEL_PRO_17 ||
                 sel_type == CommonDefinition.IPSEC_SEL_PRO_6 ||
                 sel_type == CommonDefinition.IPSEC_SEL_REM_PORT_80 ||
-                sel_type == CommonDefinition.IPSEC_SEL_LOC_PORT_80)
+                sel_type == CommonDefinition.IPSEC_SEL_LOC_PORT_80 ||
+                sel_type == CommonDefinition.IPSEC_SEL_REM_PORT)
             {
                 // Protocol and port selectors have no address or mask, only the SA and gateway
-                // reference.
-                sb.Append(myParameters[CommonDefinition.IPSEC_SEL_TYPE] + " = { ");
+                // reference; a remote port selector read from a file has its port after the type.
+                sb.Append((sel_type + " " + myParameters[CommonDefinition.IPSEC_SEL_PORT]).Trim() + " = { ");
                 sb.Append(myParameters[CommonDefinition.IPSEC_SEL_SA] + "(");
                 sb.Append(myParameters[CommonDefinition.IPSEC_SEL_GW] + ") }");
                 sb.Append(System.Environment.NewLine);

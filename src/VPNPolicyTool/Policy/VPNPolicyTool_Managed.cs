@@ -216,14 +216,14 @@ namespace VPNPolicyTool.Policy
 		{
 			parameter = this.ReadParameter(sr, true, CommonDefinition.IKE_HEADER+CommonDefinition.FIELD_INVALID);
 			// Plain IKE parameters come first and end at the proposals header; the preshared key
-			// takes its third field when there is one.
+			// takes the fields after its length, rejoined with the spaces it was split on.
 			while(parameter[0] != CommonDefinition.IKE_PROPOSALS.Trim())
 			{
 				// Read IKE parameter
 				if(parameter.Length == 1)
 					myIKESection.SetIKEParameter(parameter[0]+" ","");
 				else if(parameter[0] == CommonDefinition.IKE_PRESHARED_KEY.Trim() && parameter.Length > 2)
-					myIKESection.SetIKEParameter(parameter[0]+" ",parameter[2]);
+					myIKESection.SetIKEParameter(parameter[0]+" ",String.Join(" ",parameter,2,parameter.Length-2));
 				else
 					myIKESection.SetIKEParameter(parameter[0]+" ",parameter[1]);
 				parameter = this.ReadParameter(sr, true, CommonDefinition.IKE_HEADER+CommonDefinition.FIELD_INVALID);
