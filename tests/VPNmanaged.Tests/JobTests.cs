@@ -33,6 +33,67 @@ namespace VPNmanaged.Tests
 		}
 
 		[Fact]
+		public void Job2_GenerateWithTheAdvancedView()
+		{
+			string vpn = Generate(Settings("advanced.xml", "POLICY_NAME", "Adv", "IKE_ADDR", "203.0.113.50",
+				"advViewSelect", "1", "POLICYVERSION", "2.1", "POLICYISSUER", "Example Ltd", "POLICYCONTACT", "it@example.com",
+				"advIPsecSAEncAlgCB", "AES256", "advIPsecSAAuthAlgCB", "MD5", "advIPsecHLAddNUD", "7200",
+				"advIPsecHLUseNUD", "7100", "advIPsecSLAddNUD", "6000", "advIPsecSLUseNUD", "5900",
+				"advIPsecPFSTrueRB", "1", "advIPsecRepWinNUD", "64", "advIPsecProtocolCB", "1", "advIPsecLocPortCB", "0",
+				"advIPsecSelTypeCB-0", "remote", "advIPsecSelAddrTB-0", "10.8.0.0", "advIPsecSelNetmaskTB-0", "255.255.0.0",
+				"advIPsecSelSACB-0", "Adv_1", "advIPsecSelTypeCB-1", "inbound", "advIPsecSelTypeCB-2", "outbound",
+				"advIKEAddressTB", "203.0.113.50", "advIKEDNSAddrTB", "192.0.2.53", "advIKERekey", "50",
+				"advIKEIDTypeCB", "3 - RFC822_NAME", "advIKEFQDNTB", "me@example.com", "advPSKKeyTB", "k3y",
+				"advIKEProHashAlgCB", "MD5", "advIKEProEncAlgCB", "3DES-CBC", "advIKEProOAKLEYGroupCB", "MODP_1536",
+				"advIKEProLKNUD", "100", "advIKEProLSNUD", "3600", "advIKEProPRFCB", "Same as used in hash algorithm",
+				"advUserCertRFC822TB", "me@example.com"));
+
+			string pol = Entry(vpn, "Adv.pol").Replace("\r", "");
+			Assert.Contains("sa Adv_1 = {\nesp\nencrypt_alg 12\nauth_alg 2\nhard_lifetime_bytes 0\nhard_lifetime_addtime 7200\n" +
+				"hard_lifetime_usetime 7100\nsoft_lifetime_bytes 0\nsoft_lifetime_addtime 6000\nsoft_lifetime_usetime 5900\n" +
+				"replay_win_len 64\nidentity_remote 10.8.0.0/16\nmax_encrypt_bits 256\npfs\nprotocol_specific\n}\n", pol);
+			Assert.Contains("remote 10.8.0.0 255.255.0.0 = { Adv_1(203.0.113.50) }\ninbound = { }\noutbound = { }\n", pol);
+			Assert.Contains("DNS_SERVER: 192.0.2.53\n", pol);
+			Assert.Contains("REKEYING_THRESHOLD: 70\n", pol);
+			Assert.Contains("ID_TYPE: 3\nFQDN: me@example.com\n", pol);
+			Assert.Contains("KEY: 3 k3y\n", pol);
+			Assert.Contains("ENC_ALG: 3DES-CBC\nHASH_ALG: MD5\nGROUP_DESCRIPTION: MODP_1536\nGROUP_TYPE: DEFAULT\n" +
+				"LIFETIME_KBYTES: 100\nLIFETIME_SECONDS: 3600\nPRF: NONE\n", pol);
+			Assert.Contains("OWN_CERTS: \n  IDENTITY_AS_RFC822NAME: 1\n  RFC822NAME_FQDN: me@example.com\n", pol);
+			string pin = Entry(vpn, "Adv.pin").Replace("\r", "");
+			Assert.Contains("[POLICYVERSION]\n2.1\n", pin);
+			Assert.Contains("[ISSUERNAME]\nExample Ltd\n[CONTACTINFO]\nit@example.com\n", pin);
+		}
+
+		[Fact]
+		public void Job3_CertificatesArePacked()
+		{
+			string pem = "-----BEGIN CERTIFICATE-----\nREVSIGJvZHkKb2YgdGhlIENB\n-----END CERTIFICATE-----\n";
+			string vpn = Generate(Settings("certs.xml", "POLICY_NAME", "Certs", "IKE_ADDR", "203.0.113.60",
+				"wizIKEAuthMethCB", "1", "IKE_AUTH_METH", "RSA_SIGNATURES",
+				"wizCAGB", "1", "wizCAFormatCB", "BIN", "wizCADataTB", Write("root.pem", pem),
+				"wizUserCertGB", "1", "wizUserCertTB", "1", "USER_CERT_DATA", Write("me.cer", "DER body\nof me\n"),
+				"wizUserCertKeyTB", "1", "PRIVATE_KEY_DATA", Write("me.key", "key body\nof me\n")));
+			string pol = Entry(vpn, "Certs.pol").Replace("\r", "");
+			Assert.Contains("CAs: 1\n  FORMAT: BIN\n  DATA: root-ca-1.pem\n", pol);
+			Assert.Contains("OWN_CERTS: \n  FORMAT: BIN\n  DATA: me-user-1.cer\n  PRIVATE_KEY_FORMAT: BIN\n  PRIVATE_KEY_DATA: me-user-1.key\n", pol);
+			Assert.Equal("DER body\nof the CA", Entry(vpn, "root-ca-1.pem"));
+			Assert.Equal("DER body\nof me\n", Entry(vpn, "me-user-1.cer"));
+			Assert.Equal("key body\nof me\n", Entry(vpn, "me-user-1.key"));
+
+			vpn = Generate(Settings("pkcs.xml", "POLICY_NAME", "Pkcs", "IKE_ADDR", "203.0.113.60",
+				"wizCAGB", "1", "wizCAFormatCB", "BIN", "wizCADataTB", Write("root.cer", "DER body\nof the root\n"),
+				"wizPKCS12GB", "1", "PKCS_FILE_PATH", Write("bundle.p12", pem), "VPC_FILE_PATH", Write("profile.vpc", "vpc\nbody\n")), "pkcs.vpn");
+			pol = Entry(vpn, "Pkcs.pol").Replace("\r", "");
+			Assert.Contains("  DATA: root-ca-1.cer\n", pol);
+			Assert.Contains("  DATA: user-1.cer\n", pol);
+			Assert.Contains("  PRIVATE_KEY_DATA: user-1.key\n", pol);
+			Assert.Equal("DER body\nof the root\n", Entry(vpn, "root-ca-1.cer"));
+			Assert.Equal("DER body\nof the CA", Entry(vpn, "bundle-der.p12"));
+			Assert.Equal("vpc\nbody\n", Entry(vpn, "profile.vpc"));
+		}
+
+		[Fact]
 		public void Job4_OpenWritesTheValuesBack()
 		{
 			XmlDocument opened = Open(Generate(Settings("settings.xml", Wizard)));

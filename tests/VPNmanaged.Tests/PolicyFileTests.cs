@@ -100,6 +100,9 @@ namespace VPNmanaged.Tests
 			Assert.Single(read.IPsecSection.IPsecSAs);
 			Assert.Equal("", SA(read, 0, CommonDefinition.IPSEC_PFS));
 			Assert.Equal("256", SA(read, 0, CommonDefinition.IPSEC_MAX_ENC_BITS));
+			((IPsecSA)read.IPsecSection.IPsecSAs[0]).SetParameter(CommonDefinition.IPSEC_SRC_SPEC, "");
+			Assert.Contains(CommonDefinition.IPSEC_SRC_SPEC + Environment.NewLine + "}" + Environment.NewLine + Environment.NewLine,
+				read.GetPolicyFileContent());
 			Assert.Equal(4, read.IPsecSection.IPsecSelectors.Count);
 			Assert.Equal("443", Selector(read, 2, CommonDefinition.IPSEC_SEL_PORT));
 			Assert.Equal("198.51.100.7", read.GeneralProxyParams.GetInfoParameter(CommonDefinition.PROXY_ADDRESS));

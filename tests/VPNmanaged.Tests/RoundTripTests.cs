@@ -46,7 +46,8 @@ namespace VPNmanaged.Tests
 			string second = Generate(again, "second.vpn");
 			Assert.Equal("0", Value(Load(again), "ErrorCode"));
 
-			foreach (string line in new string[] { "HTTP_PROXY: 198.51.100.7:8080", "REMOTE_ID_TYPE: 2",
+			foreach (string line in new string[] { "sa Road_1 = {", "= { Road_1(203.0.113.20) }",
+				"HTTP_PROXY: 198.51.100.7:8080", "REMOTE_ID_TYPE: 2",
 				"REMOTE_IDENTITY: gw.example.com", "EAP_REALM_PREFIX: corp", "AUTH_METHOD: RSA_SIGNATURES",
 				"  DATA: client-user-1.cer", "  PRIVATE_KEY_DATA: client-user-1.key" })
 			{

@@ -163,8 +163,8 @@ namespace VPNPolicyTool.Policy
 		#region "Public"
 
 		/// <summary>
-		/// The counter is static, so SA names stay unique across every section in the process, and
-		/// it is never reset.
+		/// Numbers the SAs of a section; each new section starts again at 1, so a policy made again
+		/// from its settings gives its SAs the names that its selectors hold.
 		/// </summary>
 		static int myIPsecSAIndex = 1;
 
@@ -177,6 +177,7 @@ namespace VPNPolicyTool.Policy
 			myIPsecParameters = new NameValueCollection();
 			// The header goes in first so that ToString writes it before any other parameter.
 			myIPsecParameters.Add(Engine.CommonDefinition.IPSEC_HEADER,"");
+			myIPsecSAIndex = 1;
 			myIPsecSAs = new ArrayList();
 			myIPsecSelectors = new ArrayList();
 		}
