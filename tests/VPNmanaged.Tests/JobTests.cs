@@ -116,6 +116,11 @@ namespace VPNmanaged.Tests
 			Assert.Equal("1", Value(status, "ErrorCode"));
 			Assert.Contains("POLICY_NAME", Value(status, "ErrorMessage"));
 
+			string rejected = Settings("rejected.xml", "POLICY_NAME", "R", "advViewSelect", "1", "advIKERekey", "soon");
+			Generate(rejected);
+			Assert.Equal("1", Value(Load(rejected), "ErrorCode"));
+			Assert.Contains("format", Value(Load(rejected), "ErrorMessage"));
+
 			string[] outside = (string[])Wizard.Clone();
 			outside[1] = "../escape";
 			string settings = Settings("outside.xml", outside);
