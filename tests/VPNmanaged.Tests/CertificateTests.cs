@@ -57,14 +57,14 @@ namespace VPNmanaged.Tests
 		public void CAAndIntermediateCANamesShareOneCounterAndDefaultsKeepNoPath()
 		{
 			myManager.ParameterModified(CommonDefinition.ParameterType.CA_CERT, "", 0, CommonDefinition.CA_FORMAT_BIN, Der("root.cer"));
-			myManager.ParameterModified(CommonDefinition.ParameterType.IM_CA_CERT, "", 0, Pem("inter.pem"));
 			myManager.ParameterModified(CommonDefinition.ParameterType.CA_CERT, "", 1, CommonDefinition.CA_FORMAT_BIN, Pem("second.cer"));
+			myManager.ParameterModified(CommonDefinition.ParameterType.IM_CA_CERT, "", 0, Pem("inter.pem"));
 
 			Assert.Equal(Temp("root-ca-1.cer"), myManager.GetParameter(CommonDefinition.ParameterType.CA_CERT, CommonDefinition.CA_CERT_PATH, 0));
 			Assert.Equal("root-ca-1.cer", myManager.GetParameter(CommonDefinition.ParameterType.CA_CERT, CommonDefinition.CA_DATA, 0));
-			Assert.Equal(Temp("inter-ica-2.pem"), myManager.GetParameter(CommonDefinition.ParameterType.IM_CA_CERT, "", 0));
-			Assert.Equal(myDer, File.ReadAllBytes(Temp("inter-ica-2.pem")));
-			Assert.Equal("second-ca-3.cer", myManager.GetParameter(CommonDefinition.ParameterType.CA_CERT, CommonDefinition.CA_DATA, 1));
+			Assert.Equal("second-ca-2.cer", myManager.GetParameter(CommonDefinition.ParameterType.CA_CERT, CommonDefinition.CA_DATA, 1));
+			Assert.Equal(Temp("inter-ica-3.pem"), myManager.GetParameter(CommonDefinition.ParameterType.IM_CA_CERT, "", 0));
+			Assert.Equal(myDer, File.ReadAllBytes(Temp("inter-ica-3.pem")));
 
 			// Default names keep no path, so nothing is packed for them.
 			VPNPolicy policy = new VPNPolicy();
