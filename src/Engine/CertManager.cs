@@ -431,6 +431,8 @@ namespace Engine
 				}
 				catch (Exception)
 				{
+					// A body that does not decode or write is reported, not stored as a certificate.
+					throw;
 				}
 			}
 			return derFilePath;

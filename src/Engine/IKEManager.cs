@@ -453,11 +453,14 @@ namespace Engine
             }
 
             // A new proposal takes the auth method of proposal 0 so all proposals share one
-            // method. This needs at least one proposal to exist already.
+            // method. With no proposal left, it has none.
             IKEProposal proposal = new IKEProposal();
-            string authMethod = 
-                ((IKEProposal)policy.IKESection.IKEProposals[0]).GetParameter(CommonDefinition.IKE_AUTH_METHOD);
-            proposal.SetParameter(CommonDefinition.IKE_AUTH_METHOD, authMethod);
+            if (policy.IKESection.IKEProposals.Count > 0)
+            {
+                string authMethod = 
+                    ((IKEProposal)policy.IKESection.IKEProposals[0]).GetParameter(CommonDefinition.IKE_AUTH_METHOD);
+                proposal.SetParameter(CommonDefinition.IKE_AUTH_METHOD, authMethod);
+            }
             policy.IKESection.IKEProposals.Add(proposal);
         }
 

@@ -159,6 +159,7 @@ namespace Engine
 				s.Finish();
 				s.Close(); 
 				System.IO.File.Delete(targetFile);
+				throw;
 			}
 		}// End CompressFile
 

@@ -131,6 +131,17 @@ namespace VPNmanaged.Tests
 			Assert.False(File.Exists(vpn));
 			Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(Dir), "escape.pol")));
 
+			// A CA whose PEM body does not decode, and a VPC file that cannot be read, are errors.
+			string badCA = Settings("badca.xml", "POLICY_NAME", "BadCA", "wizCAGB", "1", "wizCAFormatCB", "BIN",
+				"wizCADataTB", Write("bad.pem", "-----BEGIN CERTIFICATE-----\nnot*base64\n-----END CERTIFICATE-----\n"));
+			Assert.False(File.Exists(Generate(badCA, "badca.vpn")));
+			Assert.Equal("1", Value(Load(badCA), "ErrorCode"));
+			string noVPC = Settings("novpc.xml", "POLICY_NAME", "NoVPC", "wizPKCS12GB", "1",
+				"PKCS_FILE_PATH", "", "VPC_FILE_PATH", Path.Combine(Dir, "missing.vpc"));
+			Assert.False(File.Exists(Generate(noVPC, "novpc.vpn")));
+			Assert.Equal("1", Value(Load(noVPC), "ErrorCode"));
+			Assert.Contains("missing.vpc", Value(Load(noVPC), "ErrorMessage"));
+
 			// An unreadable package shows the message box and gives the XML of an empty policy.
 			XmlDocument opened = Open(Write("broken.vpn", "not a zip"));
 			Assert.Equal("", Value(opened, "POLICY_NAME"));

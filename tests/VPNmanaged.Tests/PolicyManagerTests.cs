@@ -50,6 +50,12 @@ namespace VPNmanaged.Tests
 			Assert.True(opened.loadVPNPolicy(vpn));
 			Assert.Equal("Example Ltd", opened.GetParameter(Type.INFO, CommonDefinition.INFO_POLICYISSUER, 0));
 			Assert.Equal(2, opened.GetParameterCount(Type.IKE_PROPOSAL));
+
+			// With every proposal removed, a new one can still be added.
+			myManager.ParameterRemoved(Type.IKE_PROPOSAL, 1);
+			myManager.ParameterRemoved(Type.IKE_PROPOSAL, 0);
+			myManager.ParameterModified(Type.IKE_PROPOSAL, "", 0);
+			Counts(1, 3, 1, 1, 1);
 		}
 
 		[Fact]
