@@ -172,44 +172,54 @@ namespace Engine
         {
             ICSharpCode.SharpZipLib.Zip.ZipInputStream zipInputStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(System.IO.File.Open(sourceFile, System.IO.FileMode.Open));
             ICSharpCode.SharpZipLib.Zip.ZipEntry entry = null;
+            System.IO.FileStream streamWriter = null;
             System.IO.Directory.CreateDirectory(DataHandler.TempDirectory);
             System.Collections.ArrayList strList = new System.Collections.ArrayList();
-            while ((entry = zipInputStream.GetNextEntry()) != null)
+            try
             {
-                // Only the file name of each entry is used, so folders in the archive are
-                // flattened and same-named entries overwrite each other.
-                string tempPath = DataHandler.TempDirectory + @"\" + System.IO.Path.GetFileName(entry.Name);
-                System.IO.FileStream streamWriter = System.IO.File.Create(tempPath);
-                int size = 2048;
-                byte[] data = new byte[2048];
-                while (true)
+                while ((entry = zipInputStream.GetNextEntry()) != null)
                 {
-                    size = zipInputStream.Read(data, 0, data.Length);
-                    if (size > 0)
-                        streamWriter.Write(data, 0, size);
-                    else
-                        break;
-                }
-                streamWriter.Close();
-                // Dispatches on extension; certs and keys are collected and only linked after
-                // every entry is extracted, once the policy is loaded.
-                if (tempPath.EndsWith(CommonDefinition.POL_FILE)) {
-                    policy.VPNPolicyFactor(System.IO.File.OpenRead(tempPath));
-                } else if (tempPath.EndsWith(CommonDefinition.PIN_FILE)) {
-                    policy.GetPolicyInformation(System.IO.File.OpenRead(tempPath));
-                } else if (tempPath.EndsWith(CommonDefinition.PKCS12_FILE)) {
-                    policy.PKCS12FilePath = tempPath;
-                } // pkcs12
-                else if (tempPath.EndsWith(CommonDefinition.VPC_FILE))
-                {
-                    policy.VPCFilePath = tempPath;
-                } // vpc
-                else if (tempPath.EndsWith(CommonDefinition.CER_FILE)
-                    || tempPath.EndsWith(CommonDefinition.DER_FILE) || tempPath.EndsWith(CommonDefinition.KEY_FILE)){
-                    strList.Add(tempPath);
+                    // Only the file name of each entry is used, so folders in the archive are
+                    // flattened and same-named entries overwrite each other.
+                    string tempPath = DataHandler.TempDirectory + @"\" + System.IO.Path.GetFileName(entry.Name);
+                    streamWriter = System.IO.File.Create(tempPath);
+                    int size = 2048;
+                    byte[] data = new byte[2048];
+                    while (true)
+                    {
+                        size = zipInputStream.Read(data, 0, data.Length);
+                        if (size > 0)
+                            streamWriter.Write(data, 0, size);
+                        else
+                            break;
+                    }
+                    streamWriter.Close();
+                    // Dispatches on extension; certs and keys are collected and only linked after
+                    // every entry is extracted, once the policy is loaded.
+                    if (tempPath.EndsWith(CommonDefinition.POL_FILE)) {
+                        policy.VPNPolicyFactor(System.IO.File.OpenRead(tempPath));
+                    } else if (tempPath.EndsWith(CommonDefinition.PIN_FILE)) {
+                        policy.GetPolicyInformation(System.IO.File.OpenRead(tempPath));
+                    } else if (tempPath.EndsWith(CommonDefinition.PKCS12_FILE)) {
+                        policy.PKCS12FilePath = tempPath;
+                    } // pkcs12
+                    else if (tempPath.EndsWith(CommonDefinition.VPC_FILE))
+                    {
+                        policy.VPCFilePath = tempPath;
+                    } // vpc
+                    else if (tempPath.EndsWith(CommonDefinition.CER_FILE)
+                        || tempPath.EndsWith(CommonDefinition.DER_FILE) || tempPath.EndsWith(CommonDefinition.KEY_FILE)){
+                        strList.Add(tempPath);
+                    }
                 }
             }
-            zipInputStream.Close();
+            finally
+            {
+                // A corrupt or truncated archive makes reading throw; the archive and the
+                // file being written are closed all the same.
+                if (streamWriter != null) streamWriter.Close();
+                zipInputStream.Close();
+            }
             UpdateCertPaths(strList, ref policy);
             return true;
         }
