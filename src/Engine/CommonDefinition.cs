@@ -24,8 +24,7 @@ namespace Engine
         internal enum ParameterType
         {
             /// <summary>
-            /// The IKE_CHOISES spelling is used as it stands; renaming it means changing every
-            /// place that refers to it.
+            /// Kinds of parameter that the policy editing calls read, change, remove and list.
             /// </summary>
             ADD_IPSEC_SA, POLICY_INFO, POLICY_NAME, IKE, IKE_PROPOSAL,
             IKE_PRF, IKE_MODE, IKE_AUTH_ALG, IKE_AUTH_METH, IKE_HASH_ALG,

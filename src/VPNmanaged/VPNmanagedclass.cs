@@ -1,10 +1,10 @@
-///! \file remoteGUI.cs
+///! \file VPNmanagedclass.cs
 ///! \brief Generates VPN policy files, given the contents of an XmlDocument of a policy
 using System;
 
 namespace VPNmanaged
 {
-	///! \class VPNmanagedClass remoteGUI.cs "remoteGUI.cs"
+	///! \class VPNmanagedClass VPNmanagedclass.cs "VPNmanagedclass.cs"
 	///! \brief Generating VPN policy and reading XML to configurations,
 	public class VPNmanagedClass
     {
