@@ -39,7 +39,7 @@ namespace Engine
 		{
 			// This name is the fallback for empty data and is stored as given, with no conversion
 			// or copying.
-			if (data != "ca-1.cer")
+			if (data != CommonDefinition.CA_DEFAULT_DATA)
 			{
 				bool indexed = false;
 				string fileName = Path.GetFileNameWithoutExtension(data);
@@ -71,7 +71,7 @@ namespace Engine
 						}
 						else
 						{
-							data = "ca-1.cer";
+							data = CommonDefinition.CA_DEFAULT_DATA;
 						}
 					}
 				}

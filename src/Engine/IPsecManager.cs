@@ -470,8 +470,8 @@ namespace Engine
 			{
 				if (selector.GetParameter(CommonDefinition.IPSEC_SEL_TYPE) == CommonDefinition.IPSEC_SEL_REM)
 				{					
-					selector.SetParameter(CommonDefinition.IPSEC_SEL_ADDR, "0.0.0.0");
-					selector.SetParameter(CommonDefinition.IPSEC_SEL_MASK, "0.0.0.0");
+					selector.SetParameter(CommonDefinition.IPSEC_SEL_ADDR, CommonDefinition.IPSEC_SEL_ZERO_ADDR);
+					selector.SetParameter(CommonDefinition.IPSEC_SEL_MASK, CommonDefinition.IPSEC_SEL_ZERO_ADDR);
 				}
 			}
 		}

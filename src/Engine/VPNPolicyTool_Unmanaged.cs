@@ -42,9 +42,9 @@ namespace Engine
 		{
 			// Both files go beside fileName and are named after the policy name; PathInFolder
 			// rejects names that resolve outside that folder.
-			string temp = System.IO.Path.GetDirectoryName(fileName) + "\\";
-            writeToFile(policy.GetPolicyFileContent(), PathInFolder(temp, policy.PolicyName + ".pol"));
-            writeToFile(policy.GetInfoFileContent(), PathInFolder(temp, policy.PolicyName + ".pin"));
+			string folder = System.IO.Path.GetDirectoryName(fileName) + "\\";
+            writeToFile(policy.GetPolicyFileContent(), PathInFolder(folder, policy.PolicyName + CommonDefinition.POL_FILE));
+            writeToFile(policy.GetInfoFileContent(), PathInFolder(folder, policy.PolicyName + CommonDefinition.PIN_FILE));
 			return fileName;
 		}
 
@@ -80,11 +80,11 @@ namespace Engine
             sw.WriteLine(data);
             sw.Close();
             // Records the written paths so DeleteTempFiles can remove them later.
-            if (fileName.EndsWith(".pol"))
+            if (fileName.EndsWith(CommonDefinition.POL_FILE))
             {
                 polFilePath = fileName;
             }
-            if (fileName.EndsWith(".pin"))
+            if (fileName.EndsWith(CommonDefinition.PIN_FILE))
             {
                 pinFilePath = fileName;
             }
