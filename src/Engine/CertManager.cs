@@ -421,9 +421,9 @@ namespace Engine
 					{
 						// At most 50 bytes are decoded per call, well inside the 1000-byte buffer.
 						read = reader.ReadBase64(buf,0,50);
-						for(int temp = 0; temp < read; temp++)
+						for(int i = 0; i < read; i++)
 						{
-							w.Write(buf[temp]);
+							w.Write(buf[i]);
 						}
 					} while (reader.Name == "Base64");
 					w.Close();

@@ -332,20 +332,20 @@ namespace Engine
         /// <param name="ikeMode">New IKE mode.</param>
         internal static void IKEModeChanged(VPNPolicy policy, string ikeMode)
         {
-            string common;
+            string ikeVersion;
 
             // Only the exact IKEv2 label selects IKEv2. Any other label falls into the IKEv1
             // branch, and any label except aggressive becomes main mode.
             if (ikeMode.Equals(CommonDefinition.GUI_IKEV2_MAIN))
             {
-                common = CommonDefinition.IKE_IKEV2;
+                ikeVersion = CommonDefinition.IKE_IKEV2;
                 ikeMode = CommonDefinition.IKE_MAIN_MODE;
                 // IKEv1-only parameters are dropped so an IKEv2 policy is not written with them.
                 RemoveIKEv1Parameters(policy);
             }
             else
             {
-                common = CommonDefinition.IKE_IKEV1;
+                ikeVersion = CommonDefinition.IKE_IKEV1;
 
                 if (ikeMode.Equals(CommonDefinition.GUI_IKEV1_AGGR))
                 {
@@ -361,7 +361,7 @@ namespace Engine
 
             // The version and mode are written after the cleanup, in policy form rather than as UI
             // labels.
-            policy.IKESection.SetIKEParameter(CommonDefinition.IKE_VERSION, common);
+            policy.IKESection.SetIKEParameter(CommonDefinition.IKE_VERSION, ikeVersion);
             policy.IKESection.SetIKEParameter(CommonDefinition.IKE_MODE, ikeMode);
         }
 

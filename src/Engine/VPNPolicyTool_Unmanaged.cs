@@ -29,8 +29,7 @@ namespace Engine
 
         public int Sub(int i, int j)
         {
-            int k = i - j;
-            return k;
+            return i - j;
         }
 
 		/// <summary>
@@ -174,7 +173,7 @@ namespace Engine
             ICSharpCode.SharpZipLib.Zip.ZipEntry entry = null;
             System.IO.FileStream streamWriter = null;
             System.IO.Directory.CreateDirectory(DataHandler.TempDirectory);
-            System.Collections.ArrayList strList = new System.Collections.ArrayList();
+            System.Collections.ArrayList certFiles = new System.Collections.ArrayList();
             try
             {
                 while ((entry = zipInputStream.GetNextEntry()) != null)
@@ -209,7 +208,7 @@ namespace Engine
                     } // vpc
                     else if (tempPath.EndsWith(CommonDefinition.CER_FILE)
                         || tempPath.EndsWith(CommonDefinition.DER_FILE) || tempPath.EndsWith(CommonDefinition.KEY_FILE)){
-                        strList.Add(tempPath);
+                        certFiles.Add(tempPath);
                     }
                 }
             }
@@ -220,7 +219,7 @@ namespace Engine
                 if (streamWriter != null) streamWriter.Close();
                 zipInputStream.Close();
             }
-            UpdateCertPaths(strList, ref policy);
+            UpdateCertPaths(certFiles, ref policy);
             return true;
         }
 		
@@ -308,10 +307,10 @@ namespace Engine
                     System.IO.Directory.CreateDirectory(TempDir);
                 }
 				
-                string certFilePath = System.IO.Path.GetFileNameWithoutExtension(certPath);
+                string fileName = System.IO.Path.GetFileNameWithoutExtension(certPath);
                 // The copy is named after the source file name without its extension, plus a fixed
                 // suffix.
-                tempDirStr = TempDir + "\\" + certFilePath 
+                tempDirStr = TempDir + "\\" + fileName 
 					+ "-" + CommonDefinition.USER_CERT_DEFAULT_NAME;
                 System.IO.File.Copy(certPath, tempDirStr, true);
 				
@@ -328,8 +327,8 @@ namespace Engine
                 if (!System.IO.Directory.Exists(TempDir)) {
                     System.IO.Directory.CreateDirectory(TempDir);
                 }
-                string certFilePath = System.IO.Path.GetFileNameWithoutExtension(keyPath);
-                tempDirStr = TempDir + "\\" + certFilePath
+                string fileName = System.IO.Path.GetFileNameWithoutExtension(keyPath);
+                tempDirStr = TempDir + "\\" + fileName
                     + "-" + CommonDefinition.PRIVATE_KEY_DEFAULT_NAME;
                 System.IO.File.Copy(keyPath, tempDirStr, true);
             } catch (System.Exception) {}

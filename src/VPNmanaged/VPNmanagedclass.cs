@@ -26,7 +26,7 @@ namespace VPNmanaged
 		/// Performs the whole conversion inside the constructor; the return codes of the two
 		/// conversion methods are discarded, so callers learn the outcome only from the status XML.
 		/// </summary>
-		public VPNmanagedClass(string xmlFilename, bool isGenerateVpnPol)
+		public VPNmanagedClass(string filenames, bool isGenerateVpnPol)
 		{
 			myPolicyManager = new Engine.PolicyManager();
 
@@ -34,8 +34,8 @@ namespace VPNmanaged
 			// text before it the policy path. With no '@', IndexOf returns -1, so the XML path
 			// becomes the whole string and the Substring on the next line throws
 			// ArgumentOutOfRangeException before any file is touched.
-			m_xmlFileName =	xmlFilename.Substring(xmlFilename.IndexOf('@') +1);
-			string vpnFilename = xmlFilename.Substring(0,xmlFilename.IndexOf('@'));
+			m_xmlFileName =	filenames.Substring(filenames.IndexOf('@') +1);
+			string vpnFilename = filenames.Substring(0,filenames.IndexOf('@'));
 
 			if (isGenerateVpnPol)
 				GenerateVPNPolicyfrmXml(vpnFilename , m_xmlFileName);
@@ -1002,25 +1002,25 @@ namespace VPNmanaged
 		// INFO
 		private void StoreInfoData(System.Xml.XmlDocument xDoc)
 		{
-			string test = getValue(xDoc, "POLICY_NAME");
+			string value = getValue(xDoc, "POLICY_NAME");
 			myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.POLICY_NAME, 
-				"", 0, getValue(xDoc, "POLICY_NAME"));
+				"", 0, value);
 
-			test = getValue(xDoc, "POLICYVERSION");
+			value = getValue(xDoc, "POLICYVERSION");
 			myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.INFO , 
-				Engine.CommonDefinition.INFO_POLICYVERSION, 0, test);
+				Engine.CommonDefinition.INFO_POLICYVERSION, 0, value);
 
-			test = getValue(xDoc, "POLICYDESCRIPTION");
+			value = getValue(xDoc, "POLICYDESCRIPTION");
 			myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.INFO , 
-				Engine.CommonDefinition.INFO_POLICYDESCRIPTION, 0, test);
+				Engine.CommonDefinition.INFO_POLICYDESCRIPTION, 0, value);
 
-			test = getValue(xDoc, "POLICYISSUER");
+			value = getValue(xDoc, "POLICYISSUER");
 			myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.INFO , 
-				Engine.CommonDefinition.INFO_POLICYISSUER, 0, test);
+				Engine.CommonDefinition.INFO_POLICYISSUER, 0, value);
 
-			test = getValue(xDoc, "POLICYCONTACT");
+			value = getValue(xDoc, "POLICYCONTACT");
 			myPolicyManager.ParameterModified(Engine.CommonDefinition.ParameterType.INFO , 
-				Engine.CommonDefinition.INFO_POLICYCONTACT, 0, test);
+				Engine.CommonDefinition.INFO_POLICYCONTACT, 0, value);
 		}
 		private void GetInfoData(System.Xml.XmlTextWriter xDoc)
 		{
@@ -1030,25 +1030,25 @@ namespace VPNmanaged
 		{
 			// Flags in the XML are "1"/"0"; the policy expects "ON" or an empty string, so
 			// anything other than "1" switches the option off.
-			string test = "";
+			string pfs = "";
 			if (getValue(xDoc, "advIPsecPFSTrueRB") == "1")
-                test = "ON";
+                pfs = "ON";
 
-			string data1 = "";
+			string localPortSpec = "";
 			if (getValue(xDoc, "advIPsecLocPortCB") == "1")
-				data1 = "ON";
+				localPortSpec = "ON";
 
-			string data2 = "";
+			string remotePortSpec = "";
 			if (getValue(xDoc, "advIPsecRemPortCB") == "1")
-				data2 = "ON";
+				remotePortSpec = "ON";
 
-			string data3 = "";
+			string protocolSpec = "";
 			if (getValue(xDoc, "advIPsecProtocolCB") == "1")
-				data3 = "ON";
+				protocolSpec = "ON";
 
-			string data4 = "";
+			string sourceAddressSpec = "";
 			if (getValue(xDoc, "advIPsecSrcAddrCB") == "1")
-				data4 = "ON";
+				sourceAddressSpec = "ON";
 
             // Argument order is positional and must match the numbered list; inserting a value
             // shifts every later field.
@@ -1059,12 +1059,12 @@ namespace VPNmanaged
                 getValue(xDoc, "advIPsecHLUseNUD"),                         //3. Hard Lifetime Use
                 getValue(xDoc, "advIPsecSLAddNUD"),                         //4. Soft Lifetime Add
                 getValue(xDoc, "advIPsecSLUseNUD"),                         //5. Soft Lifetime Use
-                test,                                                       //6. PFS (On/Off)
+                pfs,                                                        //6. PFS (On/Off)
                 getValue(xDoc, "advIPsecRepWinNUD"),                        //7. Replay window length
-                data1,                                                      //8. Local port specification (On/Off)
-                data2,                                                      //9. Remote port specification (On/Off)
-                data3,                                                      //10. Protocol specification (On/Off)
-                data4);                                                     //11. Source address specification (On/Off)
+                localPortSpec,                                              //8. Local port specification (On/Off)
+                remotePortSpec,                                             //9. Remote port specification (On/Off)
+                protocolSpec,                                               //10. Protocol specification (On/Off)
+                sourceAddressSpec);                                         //11. Source address specification (On/Off)
 
 		}
 

@@ -204,10 +204,10 @@ namespace VPNPolicyTool.Policy
 
 		internal IPsecSA GetIPsecSA(string name)
 		{
-			foreach(IPsecSA sas in myIPsecSAs)
+			foreach(IPsecSA sa in myIPsecSAs)
 			{
-				if (sas.Name == name)
-					return sas;
+				if (sa.Name == name)
+					return sa;
 			}
 			return null;
 		}
@@ -225,14 +225,14 @@ namespace VPNPolicyTool.Policy
 		public override string ToString()
 		{
 			StringBuilder sb = new StringBuilder();
-			foreach(string sas in myIPsecParameters)
+			foreach(string name in myIPsecParameters)
 			{
-				sb.AppendLine(sas + myIPsecParameters[sas]);
+				sb.AppendLine(name + myIPsecParameters[name]);
 			}
 
-			foreach(IPsecSA sas in myIPsecSAs)
+			foreach(IPsecSA sa in myIPsecSAs)
 			{
-				sb.Append(sas.ReturnStringFormat());
+				sb.Append(sa.ReturnStringFormat());
 			}
 			// A blank line separates the SA blocks from the selectors.
 			sb.Append(System.Environment.NewLine);

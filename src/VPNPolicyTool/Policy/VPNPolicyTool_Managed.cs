@@ -269,24 +269,24 @@ namespace VPNPolicyTool.Policy
 							// The SA field looks like "name(gateway)": text before "(" is the SA
 							// name, and the text between "(" and the final character is the
 							// gateway.
-							string s_s_name = parameter[5].Substring(0,parameter[5].IndexOf("("));
-							string s_g_addr = parameter[5].Substring(parameter[5].IndexOf("(")+1,
+							string saName = parameter[5].Substring(0,parameter[5].IndexOf("("));
+							string gatewayAddress = parameter[5].Substring(parameter[5].IndexOf("(")+1,
 											parameter[5].Length-parameter[5].IndexOf("(")-2);	
 							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_ADDR,parameter[1]);
 							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_MASK,parameter[2]);
-							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_SA,s_s_name);
-							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_GW,s_g_addr);		                            			   
+							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_SA,saName);
+							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_GW,gatewayAddress);		                            			   
 				}
 				else if(parameter[0] == CommonDefinition.IPSEC_SEL_REM_PORT
 						&& parameter.Length == 6){
 							myIPsecSelector = new IPsecSelector(CommonDefinition.IPSEC_SEL_REM_PORT);
 							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_PORT,parameter[1]);
 			
-							string s_s_name = parameter[4].Substring(0,parameter[4].IndexOf("("));
-							string s_g_addr = parameter[4].Substring(parameter[4].IndexOf("(")+1,
+							string saName = parameter[4].Substring(0,parameter[4].IndexOf("("));
+							string gatewayAddress = parameter[4].Substring(parameter[4].IndexOf("(")+1,
 											parameter[4].Length-parameter[4].IndexOf("(")-2);	
-							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_SA,s_s_name);
-							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_GW,s_g_addr);
+							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_SA,saName);
+							myIPsecSelector.SetParameter(CommonDefinition.IPSEC_SEL_GW,gatewayAddress);
 				}
                 else
                 {
