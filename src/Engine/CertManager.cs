@@ -399,41 +399,33 @@ namespace Engine
 
 			using(XmlTextReader reader = new XmlTextReader(DataHandler.TempDir + @"\output.xml"))
 			{
-				try
+				while (reader.Read())
 				{
-					while (reader.Read())
+					if ("Base64" == reader.Name)
 					{
-						if ("Base64" == reader.Name)
-						{
-							break;
-						}
+						break;
 					}
-					int read = 0;
-					byte[] buf = new byte[1000];
-					FileInfo file = new FileInfo(derFilePath);
-					// Any earlier file is deleted first, because FileMode.CreateNew fails if the
-					// file exists.
-					file.Delete();
-					FileStream fs = new FileStream(derFilePath, FileMode.CreateNew);
-					BinaryWriter w = new BinaryWriter(fs);
-					// Process all the Base64 Text blocks in the XML document
-					do 
-					{
-						// At most 50 bytes are decoded per call, well inside the 1000-byte buffer.
-						read = reader.ReadBase64(buf,0,50);
-						for(int i = 0; i < read; i++)
-						{
-							w.Write(buf[i]);
-						}
-					} while (reader.Name == "Base64");
-					w.Close();
-					fs.Close();
 				}
-				catch (Exception)
+				int read = 0;
+				byte[] buf = new byte[1000];
+				FileInfo file = new FileInfo(derFilePath);
+				// Any earlier file is deleted first, because FileMode.CreateNew fails if the
+				// file exists.
+				file.Delete();
+				FileStream fs = new FileStream(derFilePath, FileMode.CreateNew);
+				BinaryWriter w = new BinaryWriter(fs);
+				// Process all the Base64 Text blocks in the XML document
+				do 
 				{
-					// A body that does not decode or write is reported, not stored as a certificate.
-					throw;
-				}
+					// At most 50 bytes are decoded per call, well inside the 1000-byte buffer.
+					read = reader.ReadBase64(buf,0,50);
+					for(int i = 0; i < read; i++)
+					{
+						w.Write(buf[i]);
+					}
+				} while (reader.Name == "Base64");
+				w.Close();
+				fs.Close();
 			}
 			return derFilePath;
 		}		
